@@ -127,10 +127,10 @@ public class GameScene
 	{
 		Vector3 p = Player.transform.position, e = Player.transform.rotation.eulerAngles;
 		var alive = Object.FindObjectsOfType<EnemyCube>().Where(c => c.transform.GetChild(0).gameObject.activeSelf)
-			.Select(c => (c.transform.position - p).magnitude).ToList();
+			.Select(c => ((c.transform.position - p).magnitude, c.GetComponentInChildren<MagicMask>().MaskType)).Order().ToList();
 		return $"menu {(Menu.activeSelf ? m_startButton.GetComponentInChildren<TMP_Text>().text : "off")} | hud {(Hud.activeSelf ? m_timer.text : "off")}"
 			+ $" | cursor {Cursor.lockState} | player {p.x:F1} {p.y:F1} {p.z:F1} yaw {MathF.Round(e.y) % 360f + 0f} pitch {MathF.Round(e.x > 180f ? e.x - 360f : e.x) + 0f}"
-			+ $" | mask {PlayerMask.MaskType} | enemies {alive.Count}{(alive.Count > 0 ? $" nearest {alive.Min():F1}" : "")}"
+			+ $" | mask {PlayerMask.MaskType} | enemies {alive.Count}{(alive.Count > 0 ? $" nearest {alive[0].magnitude:F1} {alive[0].MaskType}" : "")}"
 			+ $" | fireballs {Object.FindObjectsOfType<FireBall>().Length} | masks {Object.FindObjectsOfType<MagicMask>().Count(m => m.transform.parent == null)}";
 	}
 }
