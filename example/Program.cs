@@ -17,7 +17,8 @@ for (string line; !Application.quitRequested && (line = Console.ReadLine()) != n
 
 public class GameScene
 {
-	public readonly GameObject Menu, Hud, Player;
+	public readonly GameObject Player;
+	private readonly GameObject m_menu, m_hud;
 	private readonly Button m_startButton, m_quitButton;
 	private readonly TMP_Text m_timer;
 	public readonly MagicMask PlayerMask;
@@ -63,16 +64,16 @@ public class GameScene
 		Place(spawner, -15f, 0.5f, 15f);
 		Add<EnemySpawner>(spawner, "m_enemyPrefab", enemy, "m_enemyParent", enemies.transform);
 
-		Hud = Place();
-		Hud.SetActive(false);
-		m_timer = Place(Hud).AddComponent<TMP_Text>();
-		Menu = Place();
-		m_startButton = Place(Menu).AddComponent<Button>();
+		m_hud = Place();
+		m_hud.SetActive(false);
+		m_timer = Place(m_hud).AddComponent<TMP_Text>();
+		m_menu = Place();
+		m_startButton = Place(m_menu).AddComponent<Button>();
 		Place(m_startButton.gameObject).AddComponent<TMP_Text>().text = "START";
-		m_quitButton = Place(Menu).AddComponent<Button>();
+		m_quitButton = Place(m_menu).AddComponent<Button>();
 		var managers = Place();
 		Add<GameManager>(managers, "m_timer", m_timer);
-		Add<MenuManager>(managers, "m_menu", Menu, "m_startButton", m_startButton, "m_quitButton", m_quitButton, "m_hud", Hud);
+		Add<MenuManager>(managers, "m_menu", m_menu, "m_startButton", m_startButton, "m_quitButton", m_quitButton, "m_hud", m_hud);
 
 		Engine.Step();
 	}
@@ -128,7 +129,7 @@ public class GameScene
 		Vector3 p = Player.transform.position, e = Player.transform.rotation.eulerAngles;
 		var alive = Object.FindObjectsOfType<EnemyCube>().Where(c => c.transform.GetChild(0).gameObject.activeSelf)
 			.Select(c => ((c.transform.position - p).magnitude, c.GetComponentInChildren<MagicMask>().MaskType)).Order().ToList();
-		return $"menu {(Menu.activeSelf ? m_startButton.GetComponentInChildren<TMP_Text>().text : "off")} | hud {(Hud.activeSelf ? m_timer.text : "off")}"
+		return $"menu {(m_menu.activeSelf ? m_startButton.GetComponentInChildren<TMP_Text>().text : "off")} | hud {(m_hud.activeSelf ? m_timer.text : "off")}"
 			+ $" | cursor {Cursor.lockState} | player {p.x:F1} {p.y:F1} {p.z:F1} yaw {MathF.Round(e.y) % 360f + 0f} pitch {MathF.Round(e.x > 180f ? e.x - 360f : e.x) + 0f}"
 			+ $" | mask {PlayerMask.MaskType} | enemies {alive.Count}{(alive.Count > 0 ? $" nearest {alive[0].magnitude:F1} {alive[0].MaskType}" : "")}"
 			+ $" | fireballs {Object.FindObjectsOfType<FireBall>().Length} | masks {Object.FindObjectsOfType<MagicMask>().Count(m => m.transform.parent == null)}";
