@@ -498,12 +498,13 @@ namespace UnityEngine
 				}
 			}
 
+			var moving = colliders.Where(c => c.moving).ToHashSet();
 			var contacts = new HashSet<(BoxCollider, BoxCollider)>();
 			for (int i = 0; i < colliders.Count; i++)
 				for (int j = i + 1; j < colliders.Count; j++)
 				{
 					var (a, b) = (colliders[i], colliders[j]);
-					if ((a.moving || b.moving) && a.Touches(b) && contacts.Add((a, b)) && !s_contacts.Contains((a, b)))
+					if ((moving.Contains(a) || moving.Contains(b)) && a.Touches(b) && contacts.Add((a, b)) && !s_contacts.Contains((a, b)))
 					{
 						Engine.Send(a.gameObject, "OnCollisionEnter", new Collision(b.gameObject));
 						Engine.Send(b.gameObject, "OnCollisionEnter", new Collision(a.gameObject));
