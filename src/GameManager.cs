@@ -69,7 +69,10 @@ public class GameManager : MonoBehaviour
 		if (m_runGame)
 			EnemySpawner.Instance.SetSpawnerEnabled(true);
 		else
+		{
 			EnemySpawner.Instance.CleanUpEnemies();
+			m_currentTimer = 0f;
+		}
 
 		m_runGame = true;
 	}

@@ -73,9 +73,9 @@ public class PlayerMovement : MonoBehaviour
         Vector3 moveDirection = transform.forward;
         moveDirection.y = 0f;
 
-        transform.Translate(moveDirection * m_movementSpeed * axis.z * Time.fixedDeltaTime,Space.World);
+        transform.Translate(moveDirection.normalized * m_movementSpeed * axis.z * Time.deltaTime,Space.World);
 
-        transform.Translate(transform.right * m_movementSpeed * axis.x * Time.fixedDeltaTime, Space.World);
+        transform.Translate(transform.right * m_movementSpeed * axis.x * Time.deltaTime, Space.World);
 	}
 
 	private void RotatePlayer()

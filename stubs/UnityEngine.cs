@@ -28,6 +28,7 @@ namespace UnityEngine
 			s_routines.Clear();
 			Physics.s_contacts.Clear();
 			Time.time = 0f;
+			Time.deltaTime = 0.02f;
 			Input.Hold(new KeyCode[0], 0f, 0f);
 			Input.EndFrame();
 			Cursor.lockState = CursorLockMode.None;
@@ -252,7 +253,7 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		public static float deltaTime => 0.02f;
+		public static float deltaTime { get; set; }
 		public static float fixedDeltaTime => 0.02f;
 		public static float time { get; internal set; }
 	}
@@ -326,7 +327,6 @@ namespace UnityEngine
 
 	public static class Mathf
 	{
-		public const float Deg2Rad = MathF.PI / 180f;
 		public const float Rad2Deg = 180f / MathF.PI;
 
 		public static int FloorToInt(float f) => (int)MathF.Floor(f);
@@ -350,7 +350,7 @@ namespace UnityEngine
 		public static Vector3 down => new Vector3(0f, -1f, 0f);
 
 		public float magnitude => Numeric.Length();
-		public Vector3 normalized => this / magnitude;
+		public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 		internal Numerics.Vector3 Numeric => new Numerics.Vector3(x, y, z);
 
 		public override string ToString() => $"({x}, {y}, {z})";
@@ -387,7 +387,7 @@ namespace UnityEngine
 		private static float Degrees(float radians) => (radians * Mathf.Rad2Deg % 360f + 360f) % 360f;
 
 		public static Quaternion Euler(float x, float y, float z) =>
-			new Quaternion(Numerics.Quaternion.CreateFromYawPitchRoll(y * Mathf.Deg2Rad, x * Mathf.Deg2Rad, z * Mathf.Deg2Rad));
+			new Quaternion(Numerics.Quaternion.CreateFromYawPitchRoll(y / Mathf.Rad2Deg, x / Mathf.Rad2Deg, z / Mathf.Rad2Deg));
 
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards) =>
 			Euler(-MathF.Asin(forward.normalized.y) * Mathf.Rad2Deg, MathF.Atan2(forward.x, forward.z) * Mathf.Rad2Deg, 0f);

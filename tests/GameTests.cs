@@ -79,12 +79,13 @@ public class GameTests
 	[Fact]
 	public void WalkingFollowsTheViewNoFasterDiagonallyAndLookingStopsAt90Degrees()
 	{
-		Play("click Start", "10 x=450", "50 W");
-		Assert.StartsWith("player 2.0 0.5 0.0 yaw 90 pitch 0", Screen.Split(" | ")[3]);
-		Play("50 W D");
+		Play("click Start", "10 x=450 y=300", "50 W");
+		Assert.StartsWith("player 2.0 0.5 0.0 yaw 90 pitch -60", Screen.Split(" | ")[3]);
+		Time.deltaTime = 0.01f;
+		Play("100 W D");
 		Assert.Equal(2f, (Player.position - new Vector3(2f, 0.5f, 0f)).magnitude, 0.01f);
-		Play("20 y=1000");
-		Assert.Equal(270f, Player.rotation.eulerAngles.x, 0.1f);
+		Play("20 y=1000", "50 W");
+		Assert.Contains("player 3.4 0.5 -1.4 yaw 90 pitch -90", Screen);
 	}
 
 	[Fact]
@@ -229,6 +230,7 @@ public class GameTests
 		Assert.StartsWith("menu RESTART | hud off | cursor None", Screen);
 		Assert.True(Cursor.visible);
 		Play("click Start", "1");
+		Assert.Contains("hud 00:00", Screen);
 		Assert.Empty(Enemies);
 		Play("245");
 		Assert.Empty(Enemies);
