@@ -112,7 +112,7 @@ public class EnemySpawner : MonoBehaviour
 
         go.transform.SetPositionAndRotation(location.position, targetRotation);
 
-		go.gameObject.SetActive(true);
-		m_enemies.Add(go.gameObject);
+		go.SetActive(true);
+		m_enemies.Add(go);
 	}
 }
