@@ -38,10 +38,10 @@ public class GameManager : MonoBehaviour
         if (m_runTimer)
             m_currentTimer += Time.deltaTime;
 
-        RunTimerFunc();
+        ShowTimer();
     }
 
-    private void RunTimerFunc()
+    private void ShowTimer()
     {
         int minutes = Mathf.FloorToInt(m_currentTimer / 60f);
         int seconds = Mathf.FloorToInt(m_currentTimer - minutes * 60f);
