@@ -18,7 +18,7 @@ public enum MaskType
 public class MagicMask : MonoBehaviour
 {
 	private ExposedProperty m_baseColor = "Mask Color";
-	private ExposedProperty m_color = "Mask Emission";
+	private ExposedProperty m_emissionColor = "Mask Emission";
 	[SerializeField] private VisualEffect m_maskEffect;
 	[SerializeField] private BoxCollider m_collider;
 	[SerializeField] private Rigidbody m_rb;
@@ -79,11 +79,11 @@ public class MagicMask : MonoBehaviour
 				break;
 		}
 
-		float i = Mathf.Pow(2f, exposure);
-		emissiveCol = new Color(emissiveCol.r * i, emissiveCol.g * i, emissiveCol.b * i);
+		float intensity = Mathf.Pow(2f, exposure);
+		emissiveCol = new Color(emissiveCol.r * intensity, emissiveCol.g * intensity, emissiveCol.b * intensity);
 
 		m_maskEffect.SetVector4(m_baseColor, baseCol);
-		m_maskEffect.SetVector4(m_color, emissiveCol);
+		m_maskEffect.SetVector4(m_emissionColor, emissiveCol);
 	}
 
 	public void DropMask()
