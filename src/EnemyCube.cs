@@ -57,8 +57,7 @@ public class EnemyCube : MonoBehaviour
 
         // Get the target rotation
         Quaternion targetRotation = Quaternion.LookRotation(direction, Vector3.up);
-        Quaternion smoothedQuaternion = Quaternion.Lerp(transform.rotation,targetRotation,Time.deltaTime * 2f);
-        transform.rotation = smoothedQuaternion;
+        transform.rotation = Quaternion.Lerp(transform.rotation,targetRotation,Time.deltaTime * 2f);
 
         Vector3 moveDirection = transform.forward;
         moveDirection.y = 0f;
@@ -108,8 +107,7 @@ public class EnemyCube : MonoBehaviour
         var shuffledMasks = masks.OrderBy(x => Random.value).ToList();
         int index = Random.Range(0, shuffledMasks.Count);
 
-        MaskType mask = shuffledMasks[index];
-        m_mask.ActivateMask(mask);
+        m_mask.ActivateMask(shuffledMasks[index]);
     }
 
     private void DropMask()
