@@ -28,7 +28,7 @@ namespace UnityEngine
 			s_routines.Clear();
 			Physics.s_contacts.Clear();
 			Time.time = 0f;
-			Time.deltaTime = 0.02f;
+			Time.deltaTime = Time.fixedDeltaTime;
 			Input.Hold(new KeyCode[0], 0f, 0f);
 			Input.EndFrame();
 			Cursor.lockState = CursorLockMode.None;
