@@ -218,9 +218,9 @@ public class GameTests
 	public void EachMaskTypeHasItsColourAndExposure(MaskType type, float r, float g, float b, float exposure)
 	{
 		m_scene.PlayerMask.ActivateMask(type);
-		float i = MathF.Pow(2f, exposure);
+		float intensity = MathF.Pow(2f, exposure);
 		Assert.Equal(new Vector4(r, g, b, 1f), Look(m_scene.PlayerMask, "Mask Color"));
-		Assert.Equal(new Vector4(r * i, g * i, b * i, 1f), Look(m_scene.PlayerMask, "Mask Emission"));
+		Assert.Equal(new Vector4(r * intensity, g * intensity, b * intensity, 1f), Look(m_scene.PlayerMask, "Mask Emission"));
 	}
 
 	[Fact]
